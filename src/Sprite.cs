@@ -454,6 +454,7 @@ namespace ElroBex.Sprite {
 			mesh.vertices = vertices;
 			mesh.uv = uv;
 			mesh.triangles = tri;
+			GetComponent<MeshFilter>().mesh = mesh;
 			
 			return mesh;
 		}

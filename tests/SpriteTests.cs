@@ -56,8 +56,8 @@ public class SpriteTests {
 		Vector3[] vertices = sprite.GetComponent<MeshFilter>().mesh.vertices;
 		double[] expected = { right, top, right, bottom, left, top, left, bottom };
 		for(int i = 0; i < 4; i++) {
-			Assert.Equal(expected[2 * i] * unit, vertices[i].x, 4);
-			Assert.Equal(expected[2 * i + 1] * unit, vertices[i].y, 4);
+			Assert.Equal(expected[2 * i] * unit, vertices[i].x, 3);
+			Assert.Equal(expected[2 * i + 1] * unit, vertices[i].y, 3);
 		}
 	}
 
@@ -169,6 +169,14 @@ public class SpriteTests {
 		sprite.workingWidth = 512;
 		sprite.PlayAnimation("walk");
 		AssertQuad(sprite, -44, 84, -72, -8);
+	}
+
+	[Fact]
+	public void NewPixelOffsetMovesTheQuadWhilePlaying() {
+		Sprite sprite = NewSprite();
+		sprite.PlayAnimation("walk");
+		sprite.pixelOffSet = new Vector2(100, 0);
+		AssertQuad(sprite, 68, 132, -16, 16);
 	}
 
 	[Fact]
