@@ -256,9 +256,9 @@ namespace ElroBex.Sprite {
 								// InternalPlayAnim removes this entry from the queue, so queued
 								// animations play in the order they were added.
 								InternalPlayAnim(animationsToPlay[0]);
-							} else {
-								// Clearing the current animation stops FixedUpdate and makes the
-								// aligment setter do nothing.
+							} else if(_currentFrame >= currentAnimation.frames.Count) {
+								// Unless onAnimationComplete started another animation, clearing the
+								// current animation stops FixedUpdate and makes the aligment setter do nothing.
 								currentAnimation = null;
 							}
 						}
@@ -460,11 +460,14 @@ namespace ElroBex.Sprite {
 		}
 		
 		/// <summary>
-		/// Reads the editor game view size through reflection on a non-public UnityEditor method,
-		/// so it relies on the UnityEditor assembly being loadable.
+		/// Reads the editor game view size through reflection on a non-public UnityEditor method;
+		/// a built player, which has no UnityEditor assembly, reads the screen size.
 		/// </summary>
 		public static Vector2 GetMainGameViewSize() {
 			System.Type T = System.Type.GetType("UnityEditor.GameView,UnityEditor");
+			if(T == null) {
+				return new Vector2(Screen.width, Screen.height);
+			}
 			System.Reflection.MethodInfo GetSizeOfMainGameView = T.GetMethod("GetSizeOfMainGameView", 
 			                                                                 BindingFlags.NonPublic | 
 			                                                                 BindingFlags.Static);

@@ -13,6 +13,7 @@ public class SpriteTests {
 		GameObject cameraObject = new GameObject();
 		cameraObject.transform.position = new Vector3(0, 0, -10);
 		Camera.mainCamera = cameraObject.AddComponent<Camera>();
+		// The tests leave out the editor stand-in, so the sprite reads the screen (the camera's size), as in a built player.
 		Camera.mainCamera.pixelWidth = 1024;
 		Camera.mainCamera.pixelHeight = 768;
 		Application.isPlaying = true;
@@ -109,6 +110,12 @@ public class SpriteTests {
 		sprite.PlayAnimation("walk");
 		Step(sprite, 6);
 		Assert.Null(sprite.GetCurrentAnimation());
+
+		// An animation started on completion plays on.
+		sprite.onAnimationComplete = delegate(SpriteAnimation animation) { sprite.PlayAnimation("jump"); };
+		sprite.PlayAnimation("walk");
+		Step(sprite, 6);
+		Assert.Same(sprite.spriteAnimations[1], sprite.GetCurrentAnimation());
 	}
 
 	[Fact]
@@ -167,6 +174,7 @@ public class SpriteTests {
 		// The game view is 1024 pixels wide: a working width of 512 doubles quad and offset.
 		sprite.pixelPerfect = false;
 		sprite.workingWidth = 512;
+		AssertQuad(sprite, -44, 84, -72, -8);
 		sprite.PlayAnimation("walk");
 		AssertQuad(sprite, -44, 84, -72, -8);
 	}

@@ -211,6 +211,23 @@ namespace UnityEngine {
 		public static bool isPlaying { get; set; }
 	}
 
+	/// <summary>
+	/// The screen is the main camera's pixel size.
+	/// </summary>
+	public static class Screen {
+		public static int width {
+			get {
+				return Camera.mainCamera.pixelWidth;
+			}
+		}
+
+		public static int height {
+			get {
+				return Camera.mainCamera.pixelHeight;
+			}
+		}
+	}
+
 	public static class Time {
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 	}
