@@ -362,9 +362,9 @@ namespace ElroBex.Sprite {
 			Mesh mesh = new Mesh();
 			
 			//Middle Align
-			float value = 0.5f;
-			float value2 = 1f;
-			float value3 = 0f;
+			float half = 0.5f;
+			float full = 1f;
+			float none = 0f;
 
 			//Change when non pixel perfect
 			float scale = 1f;
@@ -380,58 +380,58 @@ namespace ElroBex.Sprite {
 			
 			
 			Vector3[] vertices = new Vector3[4];
-			// value, value2 and value3 are fractions of the size (0.5, 1, 0) on each side of the
+			// half, full and none are fractions of the size (0.5, 1, 0) on each side of the
 			// origin; MIDDLE_LEFT puts 1 width to +x and 0 to -x.
 			if(aligment == SpriteAligment.MIDDLE_CENTER) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value * sizeX * scale, pixelOffSetCopy.y + value * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value * sizeX * scale, pixelOffSetCopy.y + value * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value * -1 * sizeX * scale, pixelOffSetCopy.y + value * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value * -1 * sizeX * scale, pixelOffSetCopy.y + value * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.MIDDLE_LEFT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value2 * sizeX * scale, pixelOffSetCopy.y + value * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value2 * sizeX * scale, pixelOffSetCopy.y + value * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value3* -1 * sizeX * scale, pixelOffSetCopy.y + value * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value3 * -1 * sizeX * scale, pixelOffSetCopy.y + value * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + none* -1 * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + none * -1 * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.MIDDLE_RIGHT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value3 * sizeX * scale, pixelOffSetCopy.y + value * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value3 * sizeX * scale, pixelOffSetCopy.y + value * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value2 * -1 * sizeX * scale, pixelOffSetCopy.y + value * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value2 * -1 * sizeX * scale, pixelOffSetCopy.y + value * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.BOTTON_CENTER) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value * sizeX * scale, pixelOffSetCopy.y + value2 * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value * sizeX * scale, pixelOffSetCopy.y + value3 * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value * -1 * sizeX * scale, pixelOffSetCopy.y + value2 * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value * -1 * sizeX * scale, pixelOffSetCopy.y + value3 * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.BOTTON_LEFT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value2 * sizeX * scale, pixelOffSetCopy.y + value2 * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value2 * sizeX * scale, pixelOffSetCopy.y + value3 * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value3* -1 * sizeX * scale, pixelOffSetCopy.y + value2 * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value3 * -1 * sizeX * scale, pixelOffSetCopy.y + value3 * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + none* -1 * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + none * -1 * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.BOTTON_RIGHT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value3 * sizeX * scale, pixelOffSetCopy.y + value2 * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value3 * sizeX * scale, pixelOffSetCopy.y + value3 * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value2 * -1 * sizeX * scale, pixelOffSetCopy.y + value2 * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value2 * -1 * sizeX * scale, pixelOffSetCopy.y + value3 * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.TOP_CENTER) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value * sizeX * scale, pixelOffSetCopy.y + value3 * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value * sizeX * scale, pixelOffSetCopy.y + value2 * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value * -1 * sizeX * scale, pixelOffSetCopy.y + value3 * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value * -1 * sizeX * scale, pixelOffSetCopy.y + value2 * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.TOP_LEFT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value2 * sizeX * scale, pixelOffSetCopy.y + value3 * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value2 * sizeX * scale, pixelOffSetCopy.y + value2 * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value3* -1 * sizeX * scale, pixelOffSetCopy.y + value3 * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value3 * -1 * sizeX * scale, pixelOffSetCopy.y + value2 * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + none* -1 * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + none * -1 * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.TOP_RIGHT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value3 * sizeX * scale, pixelOffSetCopy.y + value3 * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value3 * sizeX * scale, pixelOffSetCopy.y + value2 * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value2 * -1 * sizeX * scale, pixelOffSetCopy.y + value3 * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value2 * -1 * sizeX * scale, pixelOffSetCopy.y + value2 * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
 			} else {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + value * sizeX * scale, pixelOffSetCopy.y + value * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + value * sizeX * scale, pixelOffSetCopy.y + value * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + value * -1 * sizeX * scale, pixelOffSetCopy.y + value * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + value * -1 * sizeX * scale, pixelOffSetCopy.y + value * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
+				vertices[1] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
+				vertices[3] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
 			}
 			
 			Vector2[] uv = new Vector2[4];
