@@ -376,62 +376,62 @@ namespace ElroBex.Sprite {
 			}
 			// The pixel offset is scaled like the quad, so it keeps its position relative to the
 			// sprite at any screen width.
-			Vector2 pixelOffSetCopy = new Vector2(pixelOffSet.x * worldUnitsPerScreenPixel * scale, pixelOffSet.y * worldUnitsPerScreenPixel * scale);
+			Vector2 worldOffset = new Vector2(pixelOffSet.x * worldUnitsPerScreenPixel * scale, pixelOffSet.y * worldUnitsPerScreenPixel * scale);
 			
 			
 			Vector3[] vertices = new Vector3[4];
 			// half, full and none are fractions of the size (0.5, 1, 0) on each side of the
 			// origin; MIDDLE_LEFT puts 1 width to +x and 0 to -x.
 			if(aligment == SpriteAligment.MIDDLE_CENTER) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + half * sizeX * scale, worldOffset.y + half * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + half * sizeX * scale, worldOffset.y + half * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + half * -1 * sizeX * scale, worldOffset.y + half * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + half * -1 * sizeX * scale, worldOffset.y + half * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.MIDDLE_LEFT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + none* -1 * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + none * -1 * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + full * sizeX * scale, worldOffset.y + half * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + full * sizeX * scale, worldOffset.y + half * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + none* -1 * sizeX * scale, worldOffset.y + half * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + none * -1 * sizeX * scale, worldOffset.y + half * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.MIDDLE_RIGHT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + none * sizeX * scale, worldOffset.y + half * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + none * sizeX * scale, worldOffset.y + half * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + full * -1 * sizeX * scale, worldOffset.y + half * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + full * -1 * sizeX * scale, worldOffset.y + half * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.BOTTON_CENTER) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + half * sizeX * scale, worldOffset.y + full * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + half * sizeX * scale, worldOffset.y + none * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + half * -1 * sizeX * scale, worldOffset.y + full * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + half * -1 * sizeX * scale, worldOffset.y + none * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.BOTTON_LEFT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + none* -1 * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + none * -1 * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + full * sizeX * scale, worldOffset.y + full * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + full * sizeX * scale, worldOffset.y + none * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + none* -1 * sizeX * scale, worldOffset.y + full * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + none * -1 * sizeX * scale, worldOffset.y + none * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.BOTTON_RIGHT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + full * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + none * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + none * sizeX * scale, worldOffset.y + full * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + none * sizeX * scale, worldOffset.y + none * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + full * -1 * sizeX * scale, worldOffset.y + full * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + full * -1 * sizeX * scale, worldOffset.y + none * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.TOP_CENTER) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + half * sizeX * scale, worldOffset.y + none * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + half * sizeX * scale, worldOffset.y + full * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + half * -1 * sizeX * scale, worldOffset.y + none * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + half * -1 * sizeX * scale, worldOffset.y + full * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.TOP_LEFT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + full * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + none* -1 * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + none * -1 * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + full * sizeX * scale, worldOffset.y + none * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + full * sizeX * scale, worldOffset.y + full * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + none* -1 * sizeX * scale, worldOffset.y + none * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + none * -1 * sizeX * scale, worldOffset.y + full * -1 * sizeY * scale, 0);
 			} else if(aligment == SpriteAligment.TOP_RIGHT) {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + none * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + none * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + full * -1 * sizeX * scale, pixelOffSetCopy.y + full * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + none * sizeX * scale, worldOffset.y + none * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + none * sizeX * scale, worldOffset.y + full * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + full * -1 * sizeX * scale, worldOffset.y + none * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + full * -1 * sizeX * scale, worldOffset.y + full * -1 * sizeY * scale, 0);
 			} else {
-				vertices[0] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
-				vertices[1] = new Vector3(pixelOffSetCopy.x + half * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
-				vertices[2] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + half * sizeY * scale, 0);
-				vertices[3] = new Vector3(pixelOffSetCopy.x + half * -1 * sizeX * scale, pixelOffSetCopy.y + half * -1 * sizeY * scale, 0);
+				vertices[0] = new Vector3(worldOffset.x + half * sizeX * scale, worldOffset.y + half * sizeY * scale, 0);
+				vertices[1] = new Vector3(worldOffset.x + half * sizeX * scale, worldOffset.y + half * -1 * sizeY * scale, 0);
+				vertices[2] = new Vector3(worldOffset.x + half * -1 * sizeX * scale, worldOffset.y + half * sizeY * scale, 0);
+				vertices[3] = new Vector3(worldOffset.x + half * -1 * sizeX * scale, worldOffset.y + half * -1 * sizeY * scale, 0);
 			}
 			
 			Vector2[] uv = new Vector2[4];
