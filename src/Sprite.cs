@@ -372,7 +372,7 @@ namespace ElroBex.Sprite {
 				Vector2 screenSize = GetMainGameViewSize();
 				// Outside pixel-perfect mode, sizes scale to the real view width: a 2048-pixel
 				// view with _workingWidth 1024 gives scale 2.
-				scale = screenSize.x / (_workingWidth * 1f);
+				scale = screenSize.x / _workingWidth;
 			}
 			// The pixel offset is scaled like the quad, so it keeps its position relative to the
 			// sprite at any screen width.
