@@ -464,15 +464,14 @@ namespace ElroBex.Sprite {
 		/// a built player, which has no UnityEditor assembly, reads the screen size.
 		/// </summary>
 		public static Vector2 GetMainGameViewSize() {
-			System.Type T = System.Type.GetType("UnityEditor.GameView,UnityEditor");
-			if(T == null) {
+			System.Type gameViewType = System.Type.GetType("UnityEditor.GameView,UnityEditor");
+			if(gameViewType == null) {
 				return new Vector2(Screen.width, Screen.height);
 			}
-			System.Reflection.MethodInfo GetSizeOfMainGameView = T.GetMethod("GetSizeOfMainGameView", 
-			                                                                 BindingFlags.NonPublic | 
-			                                                                 BindingFlags.Static);
-			System.Object Res = GetSizeOfMainGameView.Invoke(null,null);
-			return (Vector2)Res;
+			System.Reflection.MethodInfo getSizeOfMainGameView = gameViewType.GetMethod("GetSizeOfMainGameView", 
+			                                                                            BindingFlags.NonPublic | 
+			                                                                            BindingFlags.Static);
+			return (Vector2)getSizeOfMainGameView.Invoke(null,null);
 		}
 	}
 }
